@@ -128,6 +128,8 @@ namespace MGES2
             this.textBox1.AutoCompleteSource = System.Windows.Forms.AutoCompleteSource.CustomSource;
             this.textBox1.AutoCompleteCustomSource = this.TypedHistory;
             this.textBox1.ContextMenuStrip = this.contextMenuStrip1;
+            // Mono's TextBox has a ContextMenu of its own, shown instead of the strip; on Windows it is null.
+            this.textBox1.ContextMenu = null;
             this.textBox1.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.textBox1.Location = new System.Drawing.Point(0, 0);
             this.textBox1.Size = new System.Drawing.Size(160, 27);
@@ -137,6 +139,7 @@ namespace MGES2
             this.textBox1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.textBox1_MouseDown);
             this.textBox1.KeyDown += new KeyEventHandler(this.textBox1_KeyDown);
             this.textBox1.KeyPress += new KeyPressEventHandler(this.textBox1_KeyPress);
+            this.textBox1.DoubleClick += new System.EventHandler(this.textBox1_DoubleClick);
             this.textBox1.MouseHover += new System.EventHandler(this.MGES_Activated);
 
             // 

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using MGES2;
@@ -52,14 +54,62 @@ namespace SearchBox.Tests
             }
         }
 
-        /// <summary>Creates Form1 and shows it, as Application.Run in Main does.</summary>
-        internal Form1 Start()
+        /// <summary>Creates Form1 as Main does, and shows it as Application.Run does.</summary>
+        internal Form1 Start(bool show = true)
         {
             Form1 box = new Form1();
             boxes.Add(box);
-            box.Show();
-            Application.DoEvents();
+            if (show)
+            {
+                box.Show();
+                Application.DoEvents();
+            }
             return box;
+        }
+
+        /// <summary>
+        /// Writes an executable script into the test's folder that appends its arguments to the
+        /// file named as the script plus ".out".
+        /// </summary>
+        protected string Script(string name)
+        {
+            string path = Path.Combine(Dir, name);
+            File.WriteAllText(path, "#!/bin/sh\necho \"$@\" >> \"$0.out\"\n");
+            Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+            return path;
+        }
+
+        /// <summary>What the script printed once it ran; null when it has not run in 5 s.</summary>
+        protected static string Ran(string script)
+        {
+            for (int i = 0; i < 100 && !File.Exists(script + ".out"); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Thread.Sleep(100);
+            return File.Exists(script + ".out") ? File.ReadAllText(script + ".out").TrimEnd('\n') : null;
+        }
+
+        /// <summary>Raises an event of a control through its protected On method.</summary>
+        internal static void Raise(Control control, string onEvent, EventArgs e)
+        {
+            typeof(Control).GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
+        }
+
+        /// <summary>Types text into the box and presses Enter, as its KeyDown handler sees it.</summary>
+        internal static void Type(Form1 box, string text)
+        {
+            TextBox textBox = Field<TextBox>(box, "textBox1");
+            textBox.Text = text;
+            Raise(textBox, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+        }
+
+        /// <summary>The text of the message box that open shows; Mono's keeps it in msgbox_text.</summary>
+        internal static string ShownMessage(Action open)
+        {
+            string text = null;
+            Answer<Form>(form => { text = Field<string>(form, "msgbox_text"); form.Close(); }, open);
+            return text;
         }
 
         internal static T Field<T>(object owner, string name)
@@ -77,13 +127,13 @@ namespace SearchBox.Tests
         /// </summary>
         internal static void Answer<T>(Action<T> answer, Action open) where T : Form
         {
-            Timer timer = new Timer();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;
             timer.Tick += delegate
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is T && form.Visible)
+                    if (form is T && !(form is Form1) && form.Visible)
                     {
                         timer.Stop();
                         answer((T)form);
