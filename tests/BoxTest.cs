@@ -24,6 +24,15 @@ namespace SearchBox.Tests
         private readonly string oldDir = Environment.CurrentDirectory;
         private readonly List<Form> boxes = new List<Form>();
 
+        /// <summary>
+        /// The box looks for a desktop search in HKEY_LOCAL_MACHINE, which Mono keeps in files under
+        /// MONO_REGISTRY_PATH: the tests keep theirs in a temporary folder.
+        /// </summary>
+        static BoxTest()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "searchbox-registry-" + Guid.NewGuid().ToString("N")));
+        }
+
         protected BoxTest()
         {
             Dir = Path.Combine(Path.GetTempPath(), "searchbox-" + Guid.NewGuid().ToString("N"));
