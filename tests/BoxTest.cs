@@ -76,6 +76,14 @@ namespace SearchBox.Tests
             return box;
         }
 
+        /// <summary>Starts the box with a search engine address that names scripts in the test's folder.</summary>
+        internal Form1 StartWith(Settings settings)
+        {
+            settings.URL = Path.Combine(Dir, "search-");
+            WriteSettings(settings);
+            return Start();
+        }
+
         /// <summary>
         /// Writes an executable script into the test's folder that appends its arguments to the
         /// file named as the script plus ".out".

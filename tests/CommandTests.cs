@@ -9,13 +9,6 @@ namespace SearchBox.Tests
 {
     public class CommandTests : BoxTest
     {
-        private Form1 StartWith(Settings settings)
-        {
-            settings.URL = Path.Combine(Dir, "search-");
-            WriteSettings(settings);
-            return Start();
-        }
-
         private static string Text(Form1 box)
         {
             return Field<TextBox>(box, "textBox1").Text;

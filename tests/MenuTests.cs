@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -17,14 +15,6 @@ namespace SearchBox.Tests
         [DllImport("user32.dll")]
         private static extern bool GetLayeredWindowAttributes(IntPtr hwnd, out int pcrKey, out byte pbAlpha, out int pdwFlags);
 
-        private Form1 StartSearchingIn(string prefix)
-        {
-            Settings settings = new Settings();
-            settings.URL = Path.Combine(Dir, prefix);
-            WriteSettings(settings);
-            return Start();
-        }
-
         [Fact]
         public void RightClickShowsTheBoxOwnMenu()
         {
@@ -32,6 +22,7 @@ namespace SearchBox.Tests
             TextBox textBox = Field<TextBox>(box, "textBox1");
             // Mono keeps a text box's own menu in Control.context_menu, and shows it instead of the strip.
             Assert.Null(typeof(Control).GetField("context_menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(textBox));
+            // WM_CONTEXTMENU, as a right-click sends it.
             Message contextMenu = Message.Create(textBox.Handle, 0x7B, textBox.Handle, (IntPtr)((120 << 16) | 110));
             typeof(TextBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(textBox, new object[] { contextMenu });
             ContextMenuStrip menu = Field<ContextMenuStrip>(box, "contextMenuStrip1");
@@ -43,7 +34,7 @@ namespace SearchBox.Tests
         public void GoSearchesTheTextAndDoesNothingWithAnEmptyBox()
         {
             string engine = Script("search-hello");
-            Form1 box = StartSearchingIn("search-");
+            Form1 box = StartWith(new Settings());
             TextBox textBox = Field<TextBox>(box, "textBox1");
 
             Click(box, "goToolStripMenuItem");
@@ -59,7 +50,7 @@ namespace SearchBox.Tests
         public void PastePutsTheClipboardInTheBoxAndPasteAndGoRunsIt()
         {
             string engine = Script("search-hello");
-            Form1 box = StartSearchingIn("search-");
+            Form1 box = StartWith(new Settings());
             TextBox textBox = Field<TextBox>(box, "textBox1");
             Clipboard.SetText("hello");
 
