@@ -36,6 +36,12 @@ namespace MGES2
         private WaitCallback WCTr;
         private WaitCallback WCOp;
         /// <summary>
+        /// The number of the newest fade: an older fade stops at its next step, and the fades take
+        /// FadeLock in turn, so the last one started sets the alpha.
+        /// </summary>
+        private int FadeCount;
+        private object FadeLock = new object();
+        /// <summary>
         /// 0 when no desktop search was found, 1 or 2 depending on which registry key supplied
         /// DesktopSearchPath.
         /// </summary>
@@ -682,6 +688,7 @@ namespace MGES2
         /// </summary>
         private void FormEntransparent(object state)
         {
+            int fade = Interlocked.Increment(ref this.FadeCount);
             byte movevalue;
             // A wider opacity range gets a larger step so the fade time stays comparable: a range
             // of 0.5 is about 128 alpha units, 26 steps of 5; a range of 0.4 is about 102 units,
@@ -694,16 +701,19 @@ namespace MGES2
             {
                 movevalue = 3;
             }
-            int deskey, DesFlag;
-            byte AlphaValue;
-            GetLayeredWindowAttributes(this.ThisHandle, out deskey, out AlphaValue, out DesFlag);
-            byte targetAlphavalue = (byte)(MinOpacity * 255);
-            while (AlphaValue > targetAlphavalue)
+            lock (this.FadeLock)
             {
-                AlphaValue -= movevalue;
-                // The key colour 128,128,128 is the same gray as the form's BackColor.
-                SetLayeredWindowAttributes(this.ThisHandle, (128 << 16) | (128 << 8) | 128, AlphaValue, 3);
-                System.Threading.Thread.Sleep(10);
+                int deskey, DesFlag;
+                byte AlphaValue;
+                GetLayeredWindowAttributes(this.ThisHandle, out deskey, out AlphaValue, out DesFlag);
+                byte targetAlphavalue = (byte)(MinOpacity * 255);
+                while (AlphaValue > targetAlphavalue && fade == this.FadeCount)
+                {
+                    AlphaValue = (byte)Math.Max(AlphaValue - movevalue, 0);
+                    // The key colour 128,128,128 is the same gray as the form's BackColor.
+                    SetLayeredWindowAttributes(this.ThisHandle, (128 << 16) | (128 << 8) | 128, AlphaValue, 3);
+                    System.Threading.Thread.Sleep(10);
+                }
             }
         }
         /// <summary>
@@ -712,6 +722,7 @@ namespace MGES2
         /// </summary>
         private void FormOpaque(object state)
         {
+            int fade = Interlocked.Increment(ref this.FadeCount);
             byte movevalue;
             if ((MaxOpacity - MinOpacity) >= 0.5)
             {
@@ -721,15 +732,18 @@ namespace MGES2
             {
                 movevalue = 3;
             }
-            int deskey, DesFlag;
-            byte AlphaValue;
-            GetLayeredWindowAttributes(this.ThisHandle, out deskey, out AlphaValue, out DesFlag);
-            byte targetAlphavalue = (byte)(MaxOpacity * 255);
-            while (AlphaValue < targetAlphavalue)
+            lock (this.FadeLock)
             {
-                AlphaValue += movevalue;
-                SetLayeredWindowAttributes(this.ThisHandle, (128 << 16) | (128 << 8) | 128, AlphaValue, 3);
-                System.Threading.Thread.Sleep(10);
+                int deskey, DesFlag;
+                byte AlphaValue;
+                GetLayeredWindowAttributes(this.ThisHandle, out deskey, out AlphaValue, out DesFlag);
+                byte targetAlphavalue = (byte)(MaxOpacity * 255);
+                while (AlphaValue < targetAlphavalue && fade == this.FadeCount)
+                {
+                    AlphaValue = (byte)Math.Min(AlphaValue + movevalue, 255);
+                    SetLayeredWindowAttributes(this.ThisHandle, (128 << 16) | (128 << 8) | 128, AlphaValue, 3);
+                    System.Threading.Thread.Sleep(10);
+                }
             }
         }
         #endregion
