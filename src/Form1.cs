@@ -807,7 +807,12 @@ namespace MGES2
         #region Key events
         private void textBox1_KeyDown(object sender, KeyEventArgs e)
         {
-            if (this.Opacity != MaxOpacity)
+            // The fades set the layered alpha and leave Opacity as it is, so the alpha tells
+            // whether the box is faded.
+            int deskey, DesFlag;
+            byte AlphaValue;
+            GetLayeredWindowAttributes(this.ThisHandle, out deskey, out AlphaValue, out DesFlag);
+            if (AlphaValue < (byte)(MaxOpacity * 255))
             {
                 // A keystroke brings the box back to full opacity.
                 ThreadPool.QueueUserWorkItem(this.WCOp);

@@ -169,13 +169,9 @@ namespace SearchBox.Tests
             // 0.3 x 255 gives 76; the fade goes down from 255 in steps of 5.
             Assert.Equal(75, WaitForAlpha(box, alpha => alpha <= 76));
 
-            // The key handler brings the box back when MaxOpacity differs from the form's Opacity,
-            // as it does once Max Opacity has been set.
-            Answer<SettingForm>(dialog => { dialog.trackBar1.Value = 90; Ok(dialog); },
-                () => Click(box, "maxOpacitiyToolStripMenuItem"));
             Raise(textBox, "OnKeyDown", new KeyEventArgs(Keys.A));
-            // 0.9 x 255 gives 229; the way up from 75 in steps of 5 stops at 230.
-            Assert.Equal(230, WaitForAlpha(box, alpha => alpha >= 229));
+            // 0.8 x 255 gives 204; the way up from 75 in steps of 5 stops at 205.
+            Assert.Equal(205, WaitForAlpha(box, alpha => alpha >= 204));
         }
 
         [Fact]
