@@ -323,7 +323,7 @@ namespace MGES2
                 {
                     //Make sure that the process is running from the exe file.
                     if (Assembly.GetExecutingAssembly().Location.
-                         Replace("/", @"\") == current.MainModule.FileName)
+                         Replace("/", @"\") == process.MainModule.FileName)
                     {
                         //Return the other process instance.
                         return process;
