@@ -60,7 +60,7 @@ namespace MGES2
         private static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, StringBuilder lpszClass, StringBuilder lpszWindow);
         [DllImport("User32.dll")]
         private static extern bool ShowWindowAsync(IntPtr hWnd, int cmdShow);
-        const int WS_SHOWNORMAL = 1;
+        const int SW_SHOWNORMAL = 1;
         private IntPtr ThisHandle;
         private string URL_SEARCHENGINE = "http://www.google.co.jp/search?hl=ja&ie=UTF-8&oe=UTF-8&q=";
         private string DesktopSearchPath = "";
@@ -338,7 +338,7 @@ namespace MGES2
         /// </summary>
         public static void HandleRunningInstance(Process instance)
         {
-            ShowWindowAsync(instance.MainWindowHandle, WS_SHOWNORMAL);
+            ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNORMAL);
             SetForegroundWindow(instance.MainWindowHandle);
         }
         #region コンストラクタ
