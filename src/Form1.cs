@@ -819,7 +819,7 @@ namespace MGES2
             }
             string str = textBox1.Text;
             // Enter with text runs the search; empty text is left alone.
-            if (str != "" && e.KeyValue == 13)
+            if (str != "" && e.KeyCode == Keys.Enter)
             {
                 DoSearch(str);
                 e.Handled = true;
