@@ -393,7 +393,6 @@ namespace MGES2
             }
             #endregion
 
-            DeserializedSettings = null;
             this.ActiveControl = this.textBox1;
             // Kept so the fade routines can use the handle from thread-pool threads without
             // touching the Handle property off the UI thread; reading it here also forces the
@@ -560,7 +559,7 @@ namespace MGES2
                         {
                             str += "\"";
                         }
-                        Process.Start(this.DesktopSearchPath + @"\WindowsSearch.exe", ("/url search:" + str));
+                        Process.Start(this.DesktopSearchPath + @"\WindowsSearch.exe", "/url search:" + str);
                         textBox1.Clear();
                     }
                     else if (this.MorGorNothig == 2)
@@ -581,14 +580,14 @@ namespace MGES2
                     // The engine URL must end where the query belongs, as the default does with
                     // "q=".
                     string uestr = HttpUtility.UrlEncode(str.Trim());
-                    Process.Start((this.URL_SEARCHENGINE + uestr));
+                    Process.Start(this.URL_SEARCHENGINE + uestr);
                     this.textBox1.Clear();
                     AddHistory(str);
                 }
             }
             catch (System.ComponentModel.Win32Exception e)
             {
-                this.textBox1.Text = ("ERROR (file not found or string too long)..." + e.ToString());
+                this.textBox1.Text = "ERROR (file not found or string too long)..." + e.ToString();
             }
         }
         #endregion
@@ -599,7 +598,7 @@ namespace MGES2
             string errStr = "";
             switch (code)
             {
-                case (0):
+                case 0:
                     errStr = "Syntax Error";
                     break;
                 case 1:
@@ -900,7 +899,7 @@ namespace MGES2
                 {
                     // The track bar value is a percentage, so 75 becomes 0.75; MinOpacity is
                     // lowered if needed so it never exceeds MaxOpacity.
-                    this.MaxOpacity = (double)settingForm.trackBar1.Value / 100.0;
+                    this.MaxOpacity = settingForm.trackBar1.Value / 100.0;
                     if (this.MaxOpacity < this.MinOpacity)
                     {
                         this.MinOpacity = this.MaxOpacity;
@@ -915,7 +914,7 @@ namespace MGES2
                 if (settingForm.ShowDialog(this) == DialogResult.OK)
                 {
                     // Raises MaxOpacity when needed so the range never inverts.
-                    this.MinOpacity = (double)settingForm.trackBar1.Value / 100.0;
+                    this.MinOpacity = settingForm.trackBar1.Value / 100.0;
                     if (this.MaxOpacity < this.MinOpacity)
                     {
                         this.MaxOpacity = this.MinOpacity;
