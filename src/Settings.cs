@@ -23,7 +23,7 @@ namespace MGES2
 		[XmlArrayItem(typeof(string[]))]
 		public ArrayList ShortCutStrings;
 
-		[XmlArrayItem(typeof(string)), ]
+		[XmlArrayItem(typeof(string))]
 		public AutoCompleteStringCollection TypedHistory;
 
 		public string URL;
